@@ -1,0 +1,6 @@
+namespace MP.Data
+{
+    internal class Constants
+    {
+    }
+}

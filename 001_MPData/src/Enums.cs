@@ -1,0 +1,9 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace MP.Data
+{
+    public class Enums
+    {
+
+    }
+}
