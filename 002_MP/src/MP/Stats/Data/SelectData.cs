@@ -3,6 +3,14 @@ using System;
 namespace MP.Stats.Data
 {
     /// <summary>
+    /// Named ranges for SelectData.Init: anno is one year back.
+    /// </summary>
+    public enum DateRanges
+    {
+        anno
+    }
+
+    /// <summary>
     /// Filter shared by the dashboard queries. Every field is part of the cache key, so two equal
     /// filters read the same cached entry.
     /// </summary>
@@ -51,6 +59,34 @@ namespace MP.Stats.Data
                 DateStart = DateStart,
             };
             return filtAdv;
+        }
+
+        /// <summary>
+        /// The filter the pages reset to: five-minute rounding, the last seven days.
+        /// </summary>
+        public static SelectData Init()
+        {
+            return Init(5, 7);
+        }
+
+        /// <summary>
+        /// Same rounding as Init(int, int), with the start one named range before the end.
+        /// </summary>
+        public static SelectData Init(int minRound, DateRanges range)
+        {
+            SelectData filtAdv = Init(minRound, 0);
+            filtAdv.DateStart = filtAdv.DateEnd.AddYears(-1);
+            return filtAdv;
+        }
+
+        public static bool operator ==(SelectData? left, SelectData? right)
+        {
+            return left is null ? right is null : left.Equals(right);
+        }
+
+        public static bool operator !=(SelectData? left, SelectData? right)
+        {
+            return !(left == right);
         }
 
         /// <summary>

@@ -274,7 +274,7 @@ namespace MP.Stats.Pages
         {
             HitMode = new { Mode = "nearest", Intersect = false },
             Hover = new { Mode = "nearest", Intersect = false },
-            Legend = new { Position = true, Reverse = true },
+            Legend = new { Position = "top", Reverse = true },
             LineTension = 2.5
         };
         private PieChart<double> pieChart;

@@ -1,18 +1,17 @@
 using Blazorise;
-using Blazorise.Bootstrap;
 using Blazorise.Charts;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using FENLEVIA.Data.DatabaseModels;
-using FENLEVIA.Stats.Data;
-using FENLEVIA.Stats.Pages;
+using MP.Data.DatabaseModels;
+using MP.Stats.Data;
+using MP.Stats.Pages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace FENLEVIA.Stats.Components
+namespace MP.Stats.Components
 {
     public class ChartUserLog : ComponentBase
     {

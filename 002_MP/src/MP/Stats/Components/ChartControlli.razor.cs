@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Blazorise.Charts;
-using FENLEVIA.Data.DatabaseModels;
-using FENLEVIA.Stats.Data;
+using MP.Data.DatabaseModels;
+using MP.Stats.Data;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
-namespace FENLEVIA.Stats.Components
+namespace MP.Stats.Components
 {
     /// <summary>
     /// visualizzazione grafici
