@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Blazorise.Charts;
 using MP.Data.DatabaseModels;
@@ -223,24 +224,46 @@ namespace MP.Stats.Components
             return colorList;
         }
 
+        private readonly SemaphoreSlim redrawing = new SemaphoreSlim(1, 1);
+
+        /// <summary>
+        /// The redraw started by RawData can run before the charts are rendered and
+        /// captured, and then draws on the placeholders; the first render draws the captured ones.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender)
+            {
+                await HandleRedraw();
+            }
+        }
+
         protected async Task HandleRedraw()
         {
-
-            // PieVC starts as an unrendered instance. The reference capture in BuildRenderTree
-            // replaces it once the chart is drawn, which happens only when RawData is non-empty.
-            if (PieVC != null)
+            // The redraws from the RawData task and from the first render take turns, so one
+            // cannot clear a chart between the other's Clear and Add.
+            await redrawing.WaitAsync();
+            try
             {
-                // Clearing first keeps the new labels and dataset from being appended to the
-                // previous ones.
-                await PieVC.Clear();
-                await PieVC.AddLabelsDatasetsAndUpdate(GetBarChartLabels(), GetBarChartDataset());
+                // PieVC starts as an unrendered instance. The reference capture in BuildRenderTree
+                // replaces it once the chart is drawn, which happens only when RawData is non-empty.
+                if (PieVC != null)
+                {
+                    // Clearing first keeps the new labels and dataset from being appended to the
+                    // previous ones.
+                    await PieVC.Clear();
+                    await PieVC.AddLabelsDatasetsAndUpdate(GetBarChartLabels(), GetBarChartDataset());
+                }
+                if (TimeSerieVC != null)
+                {
+                    await TimeSerieVC.Clear();
+                    await TimeSerieVC.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
+                }
             }
-            if (TimeSerieVC != null)
+            finally
             {
-                await TimeSerieVC.Clear();
-                await TimeSerieVC.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
+                redrawing.Release();
             }
-
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -6,6 +6,7 @@ using MP.Stats.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace MP.Stats.Components
@@ -235,21 +236,45 @@ namespace MP.Stats.Components
             return answ;
         }
 
+        private readonly SemaphoreSlim redrawing = new SemaphoreSlim(1, 1);
+
+        /// <summary>
+        /// The redraw started by RawData can run before the charts are rendered and
+        /// captured, and then draws on the placeholders; the first render draws the captured ones.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender)
+            {
+                await HandleRedraw();
+            }
+        }
+
         protected async Task HandleRedraw()
         {
-            // pareto guasti
-            if (ParetoGuasti != null)
+            // The redraws from the RawData task and from the first render take turns, so one
+            // cannot clear a chart between the other's Clear and Add.
+            await redrawing.WaitAsync();
+            try
             {
-                // Clear comes first so that each redraw replaces the labels and datasets instead
-                // of appending to the previous ones.
-                await ParetoGuasti.Clear();
-                await ParetoGuasti.AddLabelsDatasetsAndUpdate(GetBarChartLabels(), GetBarChartDataset());
+                // pareto guasti
+                if (ParetoGuasti != null)
+                {
+                    // Clear comes first so that each redraw replaces the labels and datasets instead
+                    // of appending to the previous ones.
+                    await ParetoGuasti.Clear();
+                    await ParetoGuasti.AddLabelsDatasetsAndUpdate(GetBarChartLabels(), GetBarChartDataset());
+                }
+                // num guasti
+                if (NumGuasti != null)
+                {
+                    await NumGuasti.Clear();
+                    await NumGuasti.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
+                }
             }
-            // num guasti
-            if (NumGuasti != null)
+            finally
             {
-                await NumGuasti.Clear();
-                await NumGuasti.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
+                redrawing.Release();
             }
         }
         #endregion

@@ -7,6 +7,7 @@ using System.Linq;
 using Microsoft.AspNetCore.Components.Web;
 using System.Collections.Generic;
 using MP.Data.DatabaseModels;
+using System.Threading;
 using System.Threading.Tasks;
 using MP.Data;
 
@@ -167,24 +168,48 @@ namespace MP.Stats.Components
             return colors;
         }
 
+        private readonly SemaphoreSlim redrawing = new SemaphoreSlim(1, 1);
+
+        /// <summary>
+        /// The redraw started by RawData can run before the charts are rendered and
+        /// captured, and then draws on the placeholders; the first render draws the captured ones.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender)
+            {
+                await HandleRedraw();
+            }
+        }
+
         /// <summary>
         /// Each chart is cleared before new labels and data are added, so datasets from an earlier
         /// call do not pile up.
         /// </summary>
         protected async Task HandleRedraw()
         {
-            // se inizializzato...
-            if (ParetoGuasti != null)
+            // The redraws from the RawData task and from the first render take turns, so one
+            // cannot clear a chart between the other's Clear and Add.
+            await redrawing.WaitAsync();
+            try
             {
-                await ParetoGuasti.Clear();
-                await ParetoGuasti.AddLabelsDatasetsAndUpdate(GetBarChartLabels(), GetBarChartDataset());
-            }
+                // se inizializzato...
+                if (ParetoGuasti != null)
+                {
+                    await ParetoGuasti.Clear();
+                    await ParetoGuasti.AddLabelsDatasetsAndUpdate(GetBarChartLabels(), GetBarChartDataset());
+                }
 
-            // se inizializzato...
-            if (NumGuasti != null)
+                // se inizializzato...
+                if (NumGuasti != null)
+                {
+                    await NumGuasti.Clear();
+                    await NumGuasti.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
+                }
+            }
+            finally
             {
-                await NumGuasti.Clear();
-                await NumGuasti.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
+                redrawing.Release();
             }
         }
     }

@@ -9,6 +9,7 @@ using MP.Stats.Pages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace MP.Stats.Components
@@ -280,30 +281,54 @@ namespace MP.Stats.Components
             return retVal;
         }
 
+        private readonly SemaphoreSlim redrawing = new SemaphoreSlim(1, 1);
+
+        /// <summary>
+        /// The redraw started by RawData can run before the charts are rendered and
+        /// captured, and then draws on the placeholders; the first render draws the captured ones.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender)
+            {
+                await HandleRedraw();
+            }
+        }
+
         /// <summary>
         /// Esegue refresh dei grafici
         /// </summary>
         /// <returns></returns>
         protected async Task HandleRedraw()
         {
-            // Clearing first keeps each redraw from stacking labels and datasets on top of the
-            // previous ones.
-            if (PieVC != null)
+            // The redraws from the RawData task and from the first render take turns, so one
+            // cannot clear a chart between the other's Clear and Add.
+            await redrawing.WaitAsync();
+            try
             {
-                // prima ripulisco...
-                await PieVC.Clear();
+                // Clearing first keeps each redraw from stacking labels and datasets on top of the
+                // previous ones.
+                if (PieVC != null)
+                {
+                    // prima ripulisco...
+                    await PieVC.Clear();
 
-                // poi aggiungo...
-                await PieVC.AddLabelsDatasetsAndUpdate(GetBarChartLabels(), GetBarChartDataset());
+                    // poi aggiungo...
+                    await PieVC.AddLabelsDatasetsAndUpdate(GetBarChartLabels(), GetBarChartDataset());
+                }
+
+                if (TimeSerieVC != null)
+                {
+                    // prima ripulisco...
+                    await TimeSerieVC.Clear();
+
+                    // poi aggiungo...
+                    await TimeSerieVC.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
+                }
             }
-
-            if (TimeSerieVC != null)
+            finally
             {
-                // prima ripulisco...
-                await TimeSerieVC.Clear();
-
-                // poi aggiungo...
-                await TimeSerieVC.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
+                redrawing.Release();
             }
         }
 
