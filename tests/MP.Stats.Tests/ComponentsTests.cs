@@ -23,9 +23,9 @@ namespace MP.Stats.Tests
                 .ToArray();
         }
 
-        private static IRenderedComponent<TChart> RenderChart<TChart, TRow>(List<TRow> rows) where TChart : IComponent
+        private static IRenderedComponent<TChart> RenderChart<TChart, TRow>(List<TRow> rows, BunitContext ctx = null) where TChart : IComponent
         {
-            return TestServices.Create().Render<TChart>(builder =>
+            return (ctx ?? TestServices.Create()).Render<TChart>(builder =>
             {
                 builder.OpenComponent<TChart>(0);
                 builder.AddAttribute(1, "RawData", rows);
@@ -63,9 +63,13 @@ namespace MP.Stats.Tests
                 new TurniOee { IdxMacchina = "M1", DataRif = Day, TotPeriodo = 480 },
                 new TurniOee { IdxMacchina = "M2", DataRif = Day.AddDays(1), TotPeriodo = 432 },
             };
-            var cut = RenderChart<ChartOEE, TurniOee>(rows);
+            using BunitContext ctx = TestServices.Create();
+            var cut = RenderChart<ChartOEE, TurniOee>(rows, ctx);
             Assert.Equal(new[] { $"M2={0.9.ToString("P1")}", $"M1={0.75.ToString("P1")}" }, Ranking(cut));
-            Assert.Equal(2, cut.FindAll("canvas").Count);
+
+            // The rendered bar chart is drawn with the ranking, whichever chart the first redraw met.
+            cut.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations["blazoriseCharts.draw"],
+                call => (string)call.Arguments[1] == "bar" && ((string[])call.Arguments[2]).SequenceEqual(new[] { "M2", "M1" })));
         }
 
         [Fact]
