@@ -1,15 +1,13 @@
 using Bunit;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using MP.Stats.Data;
-using MP.Stats.Services;
 using System.Collections.Generic;
 
 namespace MP.Stats.Tests
 {
     /// <summary>
-    /// Registers the services as Program.cs does, over the given connection string (none: the
-    /// service is built without a database).
+    /// Registers the services through Program.AddStatsServices, over the given connection string
+    /// (none: the service is built without a database).
     /// </summary>
     public static class TestServices
     {
@@ -22,11 +20,7 @@ namespace MP.Stats.Tests
                 .Build();
             ctx.Services.AddSingleton(configuration);
             ctx.Services.AddLogging();
-            ctx.Services.AddMemoryCache();
-            ctx.Services.AddDistributedMemoryCache();
-            ctx.Services.AddScoped<MessageService>();
-            ctx.Services.AddScoped<MpStatsService>();
-            ctx.Services.AddScoped<BlazorTimer>();
+            Program.AddStatsServices(ctx.Services);
             return ctx;
         }
     }

@@ -8,11 +8,7 @@ var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddRazorPages();
 builder.Services.AddServerSideBlazor();
-builder.Services.AddMemoryCache();
-builder.Services.AddDistributedMemoryCache();
-builder.Services.AddScoped<MessageService>();
-builder.Services.AddScoped<MpStatsService>();
-builder.Services.AddScoped<BlazorTimer>();
+Program.AddStatsServices(builder.Services);
 
 var app = builder.Build();
 
@@ -28,3 +24,18 @@ app.MapBlazorHub();
 app.MapFallbackToPage("/_Host");
 
 app.Run();
+
+public partial class Program
+{
+    /// <summary>
+    /// The services that the pages and components inject.
+    /// </summary>
+    public static void AddStatsServices(IServiceCollection services)
+    {
+        services.AddMemoryCache();
+        services.AddDistributedMemoryCache();
+        services.AddScoped<MessageService>();
+        services.AddScoped<MpStatsService>();
+        services.AddScoped<BlazorTimer>();
+    }
+}
