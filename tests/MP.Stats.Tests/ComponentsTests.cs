@@ -5,6 +5,7 @@ using MP.Stats.Components;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace MP.Stats.Tests
@@ -34,7 +35,7 @@ namespace MP.Stats.Tests
         }
 
         [Fact]
-        public void DataPagerReportsTheClickedPageAndTheChosenPageSize()
+        public async Task DataPagerReportsTheClickedPageAndTheChosenPageSize()
         {
             using BunitContext ctx = TestServices.Create();
             int? page = null, size = null;
@@ -46,11 +47,13 @@ namespace MP.Stats.Tests
                 .Add(p => p.numRecordChanged, (int value) => size = value));
 
             Assert.Contains("95 records", cut.Markup);
-            cut.FindAll("a.page-link").First(a => a.TextContent == "3").Click();
+            // OnInitializedAsync may render once more after its Task.Run, with new event handlers,
+            // so each element is found and used in one step on the renderer's thread.
+            await cut.InvokeAsync(() => cut.FindAll("a.page-link").First(a => a.TextContent == "3").Click());
             Assert.Equal(3, page);
             Assert.Contains("active", cut.FindAll("li.page-item").First(li => li.TextContent == "3").ClassName);
 
-            cut.Find("select").Change("25");
+            await cut.InvokeAsync(() => cut.Find("select").Change("25"));
             Assert.Equal(25, size);
         }
 
@@ -64,10 +67,12 @@ namespace MP.Stats.Tests
                 new TurniOee { IdxMacchina = "M2", DataRif = Day.AddDays(1), TotPeriodo = 432 },
             };
             using BunitContext ctx = TestServices.Create();
-            var cut = RenderChart<ChartOEE, TurniOee>(rows, ctx);
+            // First no rows, so the charts are rendered anew when the rows come.
+            IRenderedComponent<ChartOEE> cut = ctx.Render<ChartOEE>(parameters => parameters.Add(p => p.RawData, new List<TurniOee>()));
+            cut.Render(parameters => parameters.Add(p => p.RawData, rows));
             Assert.Equal(new[] { $"M2={0.9.ToString("P1")}", $"M1={0.75.ToString("P1")}" }, Ranking(cut));
 
-            // The rendered bar chart is drawn with the ranking, whichever chart the first redraw met.
+            // The rendered bar chart is drawn with the ranking, whichever chart the RawData redraw met.
             cut.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations["blazoriseCharts.draw"],
                 call => (string)call.Arguments[1] == "bar" && ((string[])call.Arguments[2]).SequenceEqual(new[] { "M2", "M1" })));
         }

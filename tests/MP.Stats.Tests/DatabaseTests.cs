@@ -192,16 +192,22 @@ namespace MP.Stats.Tests
             cut.FindAll("input[type=search]")[0].Input("flang");
             Assert.Equal(2, cut.FindAll("select")[1].QuerySelectorAll("option").Length);
             cut.FindAll("select")[1].Change("A100");
+            // The browser hands a datetime-local change over with seconds.
+            cut.FindAll("input[type=datetime-local]")[0].Change("2026-12-10T00:00:00");
             cut.FindAll("button").First(b => b.TextContent.Contains("Applica")).Click();
 
             Assert.Equal("M02", applied.IdxMacchina);
             Assert.Equal("A100", applied.CodArticolo);
             Assert.Equal("*", applied.KeyRichiesta);
             Assert.Equal(7, applied.IdxOdl);
-            Assert.Equal(start.DateStart, applied.DateStart);
+            Assert.Equal(new DateTime(2026, 12, 10), applied.DateStart);
+            Assert.Equal(start.DateEnd, applied.DateEnd);
 
             cut.FindAll("button").First(b => b.TextContent.Contains("Reset")).Click();
             Assert.Equal(SelectData.Init(), reset);
+            // The page hands the same filter object again: the fields show it again.
+            cut.Render(parameters => parameters.Add(p => p.SelFilter, start));
+            Assert.Equal("*", cut.FindAll("select")[0].GetAttribute("value"));
             cut.FindAll("button").First(b => b.TextContent.Contains("Grafici")).Click();
             Assert.True(toggled);
 

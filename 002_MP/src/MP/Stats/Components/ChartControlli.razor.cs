@@ -227,12 +227,18 @@ namespace MP.Stats.Components
         private readonly SemaphoreSlim redrawing = new SemaphoreSlim(1, 1);
 
         /// <summary>
+        /// The chart instance that the last redraw met.
+        /// </summary>
+        private object drawnChart;
+
+        /// <summary>
         /// The redraw started by RawData can run before the charts are rendered and
-        /// captured, and then draws on the placeholders; the first render draws the captured ones.
+        /// captured, and then draws on the placeholders or on the instances of an earlier render;
+        /// a render that brought new instances draws them.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender)
+            if (firstRender || drawnChart != PieVC)
             {
                 await HandleRedraw();
             }
@@ -245,6 +251,7 @@ namespace MP.Stats.Components
             await redrawing.WaitAsync();
             try
             {
+                drawnChart = PieVC;
                 // PieVC starts as an unrendered instance. The reference capture in BuildRenderTree
                 // replaces it once the chart is drawn, which happens only when RawData is non-empty.
                 if (PieVC != null)

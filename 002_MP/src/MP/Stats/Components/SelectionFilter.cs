@@ -16,7 +16,10 @@ namespace MP.Stats.Components
     /// </summary>
     public class SelectionFilter : ComponentBase
     {
-        private const string DateFormat = "yyyy-MM-ddTHH:mm";
+        /// <summary>
+        /// Blazor hands a datetime-local change over with seconds.
+        /// </summary>
+        private const string DateFormat = "yyyy-MM-ddTHH:mm:ss";
 
         /// <summary>
         /// How many matches the article and order lists show.
@@ -62,8 +65,8 @@ namespace MP.Stats.Components
         }
 
         /// <summary>
-        /// The fields follow SelFilter only when the page hands over another filter, so a page
-        /// render does not undo what the user is choosing.
+        /// The fields follow SelFilter only when the page hands over another filter, or after Reset,
+        /// so a page render does not undo what the user is choosing.
         /// </summary>
         protected override void OnParametersSet()
         {
@@ -94,6 +97,8 @@ namespace MP.Stats.Components
 
         protected Task Reset()
         {
+            // The page may keep the same filter object; the fields still show it again.
+            shownFilter = null;
             return filterReset.InvokeAsync(SelectData.Init());
         }
 
