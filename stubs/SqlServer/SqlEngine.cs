@@ -1,7 +1,7 @@
 // Stand-in for SQL Server, for development and tests where no SQL Server can run.
 // SqlEngine runs T-SQL on one in-memory SQLite database, rewriting the little that SQLite does not
-// read: N'..' literals, TOP(n), dbo. prefixes, nvarchar(max), CLUSTERED, SET statements,
-// CREATE PROCEDURE (kept here, not in SQLite) and EXEC of such a procedure. Text columns are
+// read: N'..' literals, TOP(n), dbo. prefixes, CLUSTERED, SET statements, CREATE PROCEDURE (kept
+// here, not in SQLite) and EXEC of such a procedure with @variables by position. Text columns are
 // created COLLATE NOCASE (like the CI_AS collation) and date literals and DateTime values are
 // stored as text in one form, 'yyyy-MM-dd HH:mm:ss.fff', so that they compare right.
 
@@ -25,13 +25,12 @@ namespace SqlServerStandIn
         }
     }
 
-    internal enum ColKind { Int1, Int2, Int4, Int8, Bit, DateTime, Decimal, Float, NVarChar, VarBinary }
+    internal enum ColKind { Int4, Int8, Bit, DateTime, Decimal, Float, NVarChar }
 
     internal sealed class SqlColumn
     {
         public string Name;
         public ColKind Kind;
-        public bool Long;
     }
 
     /// <summary>
@@ -48,7 +47,7 @@ namespace SqlServerStandIn
     internal sealed class Procedure
     {
         public string Name;
-        public List<(string Name, string Type, string Default)> Params = new();
+        public List<(string Name, string Type)> Params = new();
         public string Body;
     }
 
@@ -61,7 +60,7 @@ namespace SqlServerStandIn
         private const RegexOptions Opt = RegexOptions.IgnoreCase | RegexOptions.Singleline;
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         private static readonly Regex ProcRegex = new Regex(
-            @"^\s*CREATE\s+(?:OR\s+ALTER\s+)?PROC(?:EDURE)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?(.*?)\bAS\b(.*)$", Opt);
+            @"^\s*CREATE\s+PROC(?:EDURE)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?(.*?)\bAS\b(.*)$", Opt);
         private static readonly Regex DateRegex = new Regex(
             @"^\d{4}-\d{2}-\d{2}(?:[ T]\d{2}:\d{2}(?::\d{2}(?:\.\d{1,7})?)?)?$");
 
@@ -138,7 +137,7 @@ namespace SqlServerStandIn
             {
                 string s = statement.Trim();
                 string word = Regex.Match(s, @"^\w+").Value.ToUpperInvariant();
-                if (word == "SET" || word == "USE")
+                if (word == "SET")
                 {
                     continue;
                 }
@@ -152,27 +151,6 @@ namespace SqlServerStandIn
                 }
             }
             return results;
-        }
-
-        /// <summary>
-        /// An RPC call by procedure name: arguments by name, or by position when unnamed.
-        /// </summary>
-        public List<SqlResult> CallProcedure(string name, List<(string Name, object Value)> args)
-        {
-            var positional = new List<object>();
-            var named = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            foreach (var a in args)
-            {
-                if (string.IsNullOrEmpty(a.Name))
-                {
-                    positional.Add(a.Value);
-                }
-                else
-                {
-                    named[a.Name.StartsWith('@') ? a.Name : "@" + a.Name] = a.Value;
-                }
-            }
-            return Call(FindProcedure(name), positional, named);
         }
 
         private Procedure FindProcedure(string name)
@@ -198,12 +176,12 @@ namespace SqlServerStandIn
             }
             foreach (string p in SplitTopLevel(list))
             {
-                Match pm = Regex.Match(p.Trim(), @"^(@\w+)\s+(\w+)\s*(?:\([^)]*\))?\s*(?:=\s*(.+?))?\s*(?:\b(?:OUT|OUTPUT|READONLY))?$", Opt);
+                Match pm = Regex.Match(p.Trim(), @"^(@\w+)\s+(\w+)\s*(?:\([^)]*\))?$", Opt);
                 if (!pm.Success)
                 {
                     throw new SqlError(102, $"Incorrect syntax near '{p.Trim()}'.");
                 }
-                proc.Params.Add((pm.Groups[1].Value, pm.Groups[2].Value.ToLowerInvariant(), pm.Groups[3].Success ? pm.Groups[3].Value : null));
+                proc.Params.Add((pm.Groups[1].Value, pm.Groups[2].Value.ToLowerInvariant()));
             }
             string body = m.Groups[3].Value.Trim();
             Match bm = Regex.Match(body, @"^BEGIN\b(.*)\bEND\s*;?$", Opt);
@@ -212,7 +190,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// EXEC name arg, ... where each argument is @variable, a literal or @param = either.
+        /// EXEC name @variable, ... with one variable for each parameter, in order.
         /// </summary>
         private List<SqlResult> ExecStatement(string s, Dictionary<string, object> args)
         {
@@ -222,89 +200,26 @@ namespace SqlServerStandIn
                 throw new SqlError(102, $"Incorrect syntax near '{s}'.");
             }
             Procedure proc = FindProcedure(m.Groups[1].Value);
-            var positional = new List<object>();
-            var named = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            foreach (string a in SplitTopLevel(m.Groups[2].Value))
-            {
-                string t = Regex.Replace(a.Trim(), @"\s+OUT(PUT)?$", "", RegexOptions.IgnoreCase);
-                Match nm = Regex.Match(t, @"^(@\w+)\s*=\s*(.+)$", Opt);
-                if (nm.Success)
-                {
-                    named[nm.Groups[1].Value] = ArgValue(nm.Groups[2].Value.Trim(), args);
-                }
-                else if (t.Length > 0)
-                {
-                    positional.Add(ArgValue(t, args));
-                }
-            }
-            return Call(proc, positional, named);
-        }
-
-        private List<SqlResult> Call(Procedure proc, List<object> positional, Dictionary<string, object> named)
-        {
-            if (positional.Count > proc.Params.Count)
+            List<string> names = SplitTopLevel(m.Groups[2].Value).Select(a => a.Trim()).ToList();
+            if (names.Count > proc.Params.Count)
             {
                 throw new SqlError(8144, $"Procedure or function {proc.Name} has too many arguments specified.");
-            }
-            foreach (string n in named.Keys)
-            {
-                if (!proc.Params.Any(p => p.Name.Equals(n, StringComparison.OrdinalIgnoreCase)))
-                {
-                    throw new SqlError(8145, $"{n} is not a parameter for procedure {proc.Name}.");
-                }
             }
             var vars = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < proc.Params.Count; i++)
             {
                 var p = proc.Params[i];
-                object v = i < positional.Count ? positional[i] : named.TryGetValue(p.Name, out object nv) ? nv : Missing;
-                if (v == Missing)
+                if (i >= names.Count)
                 {
-                    if (p.Default == null)
-                    {
-                        throw new SqlError(201, $"Procedure or function '{proc.Name}' expects parameter '{p.Name}', which was not supplied.");
-                    }
-                    v = Literal(p.Default);
+                    throw new SqlError(201, $"Procedure or function '{proc.Name}' expects parameter '{p.Name}', which was not supplied.");
+                }
+                if (!names[i].StartsWith('@') || !args.TryGetValue(names[i], out object v))
+                {
+                    throw new SqlError(137, $"Must declare the scalar variable \"{names[i]}\".");
                 }
                 vars[p.Name] = Coerce(v, p.Type);
             }
             return Execute(proc.Body, vars);
-        }
-
-        private static object ArgValue(string t, Dictionary<string, object> args)
-        {
-            if (t.StartsWith('@'))
-            {
-                if (args.TryGetValue(t, out object v))
-                {
-                    return v;
-                }
-                throw new SqlError(137, $"Must declare the scalar variable \"{t}\".");
-            }
-            return Literal(t);
-        }
-
-        private static object Literal(string t)
-        {
-            t = t.Trim();
-            if (t.Equals("NULL", StringComparison.OrdinalIgnoreCase))
-            {
-                return DBNull.Value;
-            }
-            Match m = Regex.Match(t, @"^N?'(.*)'$", Opt);
-            if (m.Success)
-            {
-                return m.Groups[1].Value.Replace("''", "'");
-            }
-            if (long.TryParse(t, NumberStyles.Integer, Inv, out long l))
-            {
-                return l;
-            }
-            if (decimal.TryParse(t, NumberStyles.Float, Inv, out decimal d))
-            {
-                return d;
-            }
-            throw new SqlError(102, $"Incorrect syntax near '{t}'.");
         }
 
         /// <summary>
@@ -321,26 +236,10 @@ namespace SqlServerStandIn
                 switch (type)
                 {
                     case "datetime":
-                    case "datetime2":
-                    case "smalldatetime":
-                    case "date":
                         return v is DateTime dt ? dt : ParseDate(Convert.ToString(v, Inv));
                     case "int":
-                    case "bigint":
-                    case "smallint":
-                    case "tinyint":
-                    case "bit":
                         return Convert.ToInt64(v, Inv);
-                    case "decimal":
-                    case "numeric":
-                    case "money":
-                    case "float":
-                    case "real":
-                        return Convert.ToDouble(v, Inv);
                     case "nvarchar":
-                    case "varchar":
-                    case "nchar":
-                    case "char":
                         return v is DateTime d ? d.ToString(DateFormat, Inv) : Convert.ToString(v, Inv);
                     default:
                         return v;
@@ -363,16 +262,10 @@ namespace SqlServerStandIn
                     return DBNull.Value;
                 case DateTime d:
                     return d.ToString(DateFormat, Inv);
-                case DateTimeOffset o:
-                    return o.DateTime.ToString(DateFormat, Inv);
-                case TimeSpan t:
-                    return t.ToString(@"hh\:mm\:ss\.fff", Inv);
                 case decimal m:
                     return (double)m;
                 case bool b:
                     return b ? 1L : 0L;
-                case Guid g:
-                    return g.ToString().ToUpperInvariant();
                 default:
                     return v;
             }
@@ -441,7 +334,6 @@ namespace SqlServerStandIn
                 foreach (object[] row in raw)
                 {
                     row[i] = ToClr(row[i], col.Kind, types[i]);
-                    col.Long |= row[i] is string s && s.Length > 4000 || row[i] is byte[] b && b.Length > 8000;
                 }
                 result.Columns.Add(col);
             }
@@ -459,34 +351,13 @@ namespace SqlServerStandIn
             {
                 case "int": return ColKind.Int4;
                 case "bigint": return ColKind.Int8;
-                case "smallint": return ColKind.Int2;
-                case "tinyint": return ColKind.Int1;
                 case "bit": return ColKind.Bit;
-                case "datetime":
-                case "datetime2":
-                case "smalldatetime":
-                case "date": return ColKind.DateTime;
-                case "decimal":
-                case "numeric":
-                case "money":
-                case "smallmoney": return ColKind.Decimal;
-                case "float":
-                case "real": return ColKind.Float;
-                case "nvarchar":
-                case "varchar":
-                case "nchar":
-                case "char":
-                case "ntext":
-                case "text":
-                case "sysname":
-                case "uniqueidentifier": return ColKind.NVarChar;
-                case "varbinary":
-                case "binary":
-                case "image": return ColKind.VarBinary;
+                case "datetime": return ColKind.DateTime;
+                case "decimal": return ColKind.Decimal;
+                case "nvarchar": return ColKind.NVarChar;
             }
             var list = values.Where(v => v is not DBNull).ToList();
             if (list.Any(v => v is string)) return ColKind.NVarChar;
-            if (list.Any(v => v is byte[])) return ColKind.VarBinary;
             if (list.Any(v => v is double)) return ColKind.Float;
             if (list.Any(v => v is long l && (l > int.MaxValue || l < int.MinValue))) return ColKind.Int8;
             return ColKind.Int4;
@@ -502,15 +373,12 @@ namespace SqlServerStandIn
             {
                 switch (kind)
                 {
-                    case ColKind.Int1: return Convert.ToByte(v, Inv);
-                    case ColKind.Int2: return Convert.ToInt16(v, Inv);
                     case ColKind.Int4: return Convert.ToInt32(v, Inv);
                     case ColKind.Int8: return Convert.ToInt64(v, Inv);
                     case ColKind.Bit: return v is string s ? s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToInt64(v, Inv) != 0;
                     case ColKind.DateTime: return v is string t ? ParseDate(t) : throw new InvalidCastException();
                     case ColKind.Float: return Convert.ToDouble(v, Inv);
-                    case ColKind.VarBinary: return v as byte[] ?? Encoding.UTF8.GetBytes(Convert.ToString(v, Inv));
-                    case ColKind.NVarChar: return v as string ?? (v is byte[] b ? Convert.ToHexString(b) : Convert.ToString(v, Inv));
+                    case ColKind.NVarChar: return v as string ?? Convert.ToString(v, Inv);
                     default:
                         decimal d = Math.Round(Convert.ToDecimal(v, Inv), 8);
                         if (Math.Abs(d) >= 10_000_000_000m)
@@ -598,7 +466,6 @@ namespace SqlServerStandIn
         {
             code = Regex.Replace(code, @"@\w+", m => m.Value.ToLowerInvariant());
             code = Regex.Replace(code, @"\bdbo\s*\.", "", RegexOptions.IgnoreCase);
-            code = Regex.Replace(code, @"\b(n?varchar|varbinary)\s*\(\s*max\s*\)", "$1", RegexOptions.IgnoreCase);
             if (createTable)
             {
                 code = Regex.Replace(code, @"\b(NON)?CLUSTERED\b", "", RegexOptions.IgnoreCase);

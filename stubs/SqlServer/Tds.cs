@@ -53,7 +53,8 @@ namespace SqlServerStandIn
         public string Unicode(int chars) => Encoding.Unicode.GetString(Take(chars * 2));
 
         /// <summary>
-        /// Reads a TYPE_INFO and the value after it; NULL is DBNull.Value.
+        /// Reads a TYPE_INFO and the value after it; NULL is DBNull.Value. The types are those
+        /// that SqlClient sends for the values bound here.
         /// </summary>
         public object TypedValue()
         {
@@ -64,15 +65,14 @@ namespace SqlServerStandIn
                 case 0x26: // INTN
                     Byte();
                     n = Byte();
-                    return n == 0 ? DBNull.Value : n == 1 ? (long)Byte() : n == 2 ? (short)U16() : n == 4 ? (int)U32() : (long)U64();
+                    return n == 0 ? DBNull.Value : n == 4 ? (int)U32() : (long)U64();
                 case 0x68: // BITN
                     Byte();
                     return Byte() == 0 ? DBNull.Value : Byte() != 0;
                 case 0x6D: // FLTN
                     Byte();
                     n = Byte();
-                    return n == 0 ? DBNull.Value : n == 4 ? BitConverter.Int32BitsToSingle((int)U32()) : BitConverter.Int64BitsToDouble((long)U64());
-                case 0x6A: // DECIMALN
+                    return n == 0 ? DBNull.Value : BitConverter.Int64BitsToDouble((long)U64());
                 case 0x6C: // NUMERICN
                 {
                     Byte();
@@ -88,70 +88,16 @@ namespace SqlServerStandIn
                     decimal d = decimal.Parse(digits.Insert(digits.Length - scale, "."), CultureInfo.InvariantCulture);
                     return positive ? d : -d;
                 }
-                case 0x6E: // MONEYN
-                    Byte();
-                    n = Byte();
-                    return n == 0 ? DBNull.Value : n == 4 ? (int)U32() / 10000m : ((long)(int)U32() << 32 | U32()) / 10000m;
                 case 0x6F: // DATETIMN
                     Byte();
                     n = Byte();
-                    if (n == 4)
-                    {
-                        return Base1900.AddDays(U16()).AddMinutes(U16());
-                    }
                     return n == 0 ? DBNull.Value : Base1900.AddDays((int)U32()).AddMilliseconds(Math.Round(U32() * 10 / 3.0));
-                case 0x28: // DATEN
-                    n = Byte();
-                    return n == 0 ? DBNull.Value : DateTime.MinValue.AddDays(UInt(3));
-                case 0x29: // TIMEN
-                case 0x2A: // DATETIME2N
-                case 0x2B: // DATETIMEOFFSETN
-                {
-                    int scale = Byte();
-                    n = Byte();
-                    if (n == 0)
-                    {
-                        return DBNull.Value;
-                    }
-                    long ticks = (long)UInt(scale <= 2 ? 3 : scale <= 4 ? 4 : 5) * (long)Math.Pow(10, 7 - scale);
-                    if (type == 0x29)
-                    {
-                        return new TimeSpan(ticks);
-                    }
-                    DateTime d = DateTime.MinValue.AddDays(UInt(3)).AddTicks(ticks);
-                    return type == 0x2A ? d : d.AddMinutes((short)U16());
-                }
-                case 0x24: // GUID
-                    Byte();
-                    n = Byte();
-                    return n == 0 ? DBNull.Value : new Guid(Take(16));
                 case 0xE7: // NVARCHAR
-                case 0xEF: // NCHAR
-                case 0xA7: // BIGVARCHAR
-                case 0xAF: // BIGCHAR
-                case 0xA5: // BIGVARBINARY
-                case 0xAD: // BIGBINARY
-                case 0x63: // NTEXT
-                case 0x23: // TEXT
-                case 0x22: // IMAGE
                 {
-                    bool longLen = type == 0x63 || type == 0x23 || type == 0x22;
-                    uint max = longLen ? U32() : U16();
-                    if (type != 0xA5 && type != 0xAD && type != 0x22)
-                    {
-                        Take(5);
-                    }
+                    uint max = U16();
+                    Take(5);
                     byte[] raw;
-                    if (longLen)
-                    {
-                        uint len = U32();
-                        if (len == uint.MaxValue)
-                        {
-                            return DBNull.Value;
-                        }
-                        raw = Take((int)len);
-                    }
-                    else if (max == 0xFFFF)
+                    if (max == 0xFFFF)
                     {
                         if (U64() == ulong.MaxValue)
                         {
@@ -173,11 +119,7 @@ namespace SqlServerStandIn
                         }
                         raw = Take(len);
                     }
-                    if (type == 0xE7 || type == 0xEF || type == 0x63)
-                    {
-                        return Encoding.Unicode.GetString(raw);
-                    }
-                    return type == 0xA7 || type == 0xAF || type == 0x23 ? Encoding.Latin1.GetString(raw) : raw;
+                    return Encoding.Unicode.GetString(raw);
                 }
                 default:
                     throw new NotSupportedException($"TDS type 0x{type:X2} is not supported by the stand-in.");
@@ -314,16 +256,13 @@ namespace SqlServerStandIn
                 U16(0x0001);
                 switch (c.Kind)
                 {
-                    case ColKind.Int1: Byte(0x26); Byte(1); break;
-                    case ColKind.Int2: Byte(0x26); Byte(2); break;
                     case ColKind.Int4: Byte(0x26); Byte(4); break;
                     case ColKind.Int8: Byte(0x26); Byte(8); break;
                     case ColKind.Bit: Byte(0x68); Byte(1); break;
                     case ColKind.DateTime: Byte(0x6F); Byte(8); break;
                     case ColKind.Decimal: Byte(0x6A); Byte(9); Byte(18); Byte(8); break;
                     case ColKind.Float: Byte(0x6D); Byte(8); break;
-                    case ColKind.NVarChar: Byte(0xE7); U16(c.Long ? 0xFFFF : 8000); Bytes(Collation); break;
-                    default: Byte(0xA5); U16(c.Long ? 0xFFFF : 8000); break;
+                    default: Byte(0xE7); U16(8000); Bytes(Collation); break;
                 }
                 BVarChar(c.Name);
             }
@@ -340,33 +279,13 @@ namespace SqlServerStandIn
 
         private void Value(SqlColumn c, object v)
         {
-            if (c.Kind == ColKind.NVarChar || c.Kind == ColKind.VarBinary)
+            if (c.Kind == ColKind.NVarChar)
             {
-                byte[] b = v == null ? null : v as byte[] ?? Encoding.Unicode.GetBytes((string)v);
-                if (!c.Long)
-                {
-                    U16(b == null ? 0xFFFF : b.Length);
-                }
-                else if (b == null)
-                {
-                    U64(ulong.MaxValue);
-                    return;
-                }
-                else
-                {
-                    U64((ulong)b.Length);
-                    if (b.Length > 0)
-                    {
-                        U32((uint)b.Length);
-                    }
-                }
+                byte[] b = v == null ? null : Encoding.Unicode.GetBytes((string)v);
+                U16(b == null ? 0xFFFF : b.Length);
                 if (b != null)
                 {
                     Bytes(b);
-                }
-                if (c.Long)
-                {
-                    U32(0);
                 }
                 return;
             }
@@ -377,8 +296,6 @@ namespace SqlServerStandIn
             }
             switch (c.Kind)
             {
-                case ColKind.Int1: Byte(1); Byte((byte)v); break;
-                case ColKind.Int2: Byte(2); U16((short)v); break;
                 case ColKind.Int4: Byte(4); U32((uint)(int)v); break;
                 case ColKind.Int8: Byte(8); U64((ulong)(long)v); break;
                 case ColKind.Bit: Byte(1); Byte((bool)v ? 1 : 0); break;

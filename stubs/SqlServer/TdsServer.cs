@@ -1,8 +1,8 @@
 // Stand-in for SQL Server, for development and tests where no SQL Server can run.
 // TdsServer listens on 127.0.0.1 and answers the part of TDS 7.4 that Microsoft.Data.SqlClient
-// uses (Encrypt=False): PRELOGIN, LOGIN7, SQL batch, RPC sp_executesql or a procedure by name,
-// ATTENTION. Every answer comes from the SqlEngine's in-memory SQLite database. A message that
-// cannot be parsed closes the connection; transactions (TM requests) answer with an error.
+// uses (Encrypt=False): PRELOGIN, LOGIN7, SQL batch, RPC sp_executesql, ATTENTION. Every answer
+// comes from the SqlEngine's in-memory SQLite database. A message that cannot be parsed, or of
+// another type, closes the connection.
 //
 // In-process use:  using var server = new TdsServer(0, "schema.sql", "data.sql");
 //                  ... server.Port, server.ConnectionString ...
@@ -53,13 +53,6 @@ namespace SqlServerStandIn
 
         public string ConnectionString =>
             $"Server=127.0.0.1,{Port};Database=MP_STATS;User Id=sa;Password=x;Encrypt=False;TrustServerCertificate=True";
-
-        /// <summary>
-        /// Runs a script text (batches split on GO lines); throws on the first failing batch.
-        /// </summary>
-        public void RunScript(string text) => engine.RunScript(text, "script");
-
-        public void Stop() => Dispose();
 
         public void Dispose()
         {
@@ -148,8 +141,6 @@ namespace SqlServerStandIn
                     w.Done(0x0020, 0);
                     return w.ToArray();
                 }
-                case 0x0E:
-                    return Respond(() => throw new SqlError(50000, "Transactions are not supported by the SQL Server stand-in."));
                 default:
                     return null;
             }
@@ -158,9 +149,10 @@ namespace SqlServerStandIn
         private byte[] Rpc(byte[] data)
         {
             var r = new TdsReader(data, HeadersLength(data));
-            int nameLength = r.U16();
-            int procId = nameLength == 0xFFFF ? r.U16() : 0;
-            string procName = nameLength == 0xFFFF ? null : r.Unicode(nameLength);
+            if (r.U16() != 0xFFFF || r.U16() != 10)
+            {
+                return Respond(() => throw new SqlError(2812, "Only sp_executesql is supported by the stand-in."));
+            }
             r.U16();
             var ps = new List<(string Name, object Value)>();
             while (!r.End)
@@ -174,22 +166,14 @@ namespace SqlServerStandIn
                 object value = r.TypedValue();
                 ps.Add((name, (status & 0x02) != 0 ? SqlEngine.Missing : value));
             }
-            if (procId == 10 || string.Equals(procName, "sp_executesql", StringComparison.OrdinalIgnoreCase))
+            string sql = ps.Count > 0 ? ps[0].Value as string : null;
+            string declaration = ps.Count > 1 ? ps[1].Value as string : "";
+            Dictionary<string, object> args = Args();
+            foreach (var p in ps.Skip(2))
             {
-                string sql = ps.Count > 0 ? ps[0].Value as string : null;
-                string declaration = ps.Count > 1 ? ps[1].Value as string : "";
-                Dictionary<string, object> args = Args();
-                foreach (var p in ps.Skip(2))
-                {
-                    args[p.Name] = p.Value;
-                }
-                return Respond(() => engine.ExecuteSql(sql, declaration, args));
+                args[p.Name] = p.Value;
             }
-            if (procName != null)
-            {
-                return Respond(() => engine.CallProcedure(procName, ps));
-            }
-            return Respond(() => throw new SqlError(2812, $"Could not find stored procedure with id {procId}."));
+            return Respond(() => engine.ExecuteSql(sql, declaration, args));
         }
 
         private static Dictionary<string, object> Args() => new(StringComparer.OrdinalIgnoreCase);
@@ -219,7 +203,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Length of ALL_HEADERS, which starts SQL batch, RPC and TM requests.
+        /// Length of ALL_HEADERS, which starts SQL batch and RPC requests.
         /// </summary>
         private static int HeadersLength(byte[] data)
         {

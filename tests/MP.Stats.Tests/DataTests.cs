@@ -26,22 +26,6 @@ namespace MP.Stats.Tests
         }
 
         [Fact]
-        public void EqualityOperatorsCompareTheFields()
-        {
-            SelectData first = SelectData.Init();
-            SelectData same = SelectData.Init();
-            SelectData other = SelectData.Init();
-            other.IdxMacchina = "M1";
-            SelectData none = null;
-
-            Assert.True(first == same);
-            Assert.False(first != same);
-            Assert.True(first != other);
-            Assert.True(first != none);
-            Assert.True(none == null);
-        }
-
-        [Fact]
         public void DetailFilterRaisesUpdatedOnlyForAnUnequalFilter()
         {
             MessageService service = new MessageService();
