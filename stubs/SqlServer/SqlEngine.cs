@@ -547,7 +547,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Splits on commas outside quotes and parentheses.
+        /// Splits on commas outside parentheses.
         /// </summary>
         private static List<string> SplitTopLevel(string s)
         {
@@ -557,12 +557,7 @@ namespace SqlServerStandIn
             for (int i = 0; i < s.Length; i++)
             {
                 char c = s[i];
-                if (c == '\'')
-                {
-                    int end = QuotedEnd(s, i);
-                    i = (end < 0 ? s.Length : end) - 1;
-                }
-                else if (c == '(')
+                if (c == '(')
                 {
                     depth++;
                 }

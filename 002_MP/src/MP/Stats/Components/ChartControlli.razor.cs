@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Blazorise.Charts;
 using MP.Data.DatabaseModels;
@@ -224,34 +223,23 @@ namespace MP.Stats.Components
             return colorList;
         }
 
-        private readonly SemaphoreSlim redrawing = new SemaphoreSlim(1, 1);
+        private readonly ChartRedraws redraws = new ChartRedraws();
 
         /// <summary>
-        /// The chart instance that the last redraw met.
-        /// </summary>
-        private object drawnChart;
-
-        /// <summary>
-        /// The redraw started by RawData can run before the charts are rendered and
-        /// captured, and then draws on the placeholders or on the instances of an earlier render;
-        /// a render that brought new instances draws them.
+        /// The first render, and a render that brought new chart instances, draws them.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender || drawnChart != PieVC)
+            if (firstRender || redraws.IsNew(PieVC))
             {
                 await HandleRedraw();
             }
         }
 
-        protected async Task HandleRedraw()
+        protected Task HandleRedraw()
         {
-            // The redraws from the RawData task and from the first render take turns, so one
-            // cannot clear a chart between the other's Clear and Add.
-            await redrawing.WaitAsync();
-            try
+            return redraws.Run(PieVC, async () =>
             {
-                drawnChart = PieVC;
                 // PieVC starts as an unrendered instance. The reference capture in BuildRenderTree
                 // replaces it once the chart is drawn, which happens only when RawData is non-empty.
                 if (PieVC != null)
@@ -266,11 +254,7 @@ namespace MP.Stats.Components
                     await TimeSerieVC.Clear();
                     await TimeSerieVC.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
                 }
-            }
-            finally
-            {
-                redrawing.Release();
-            }
+            });
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

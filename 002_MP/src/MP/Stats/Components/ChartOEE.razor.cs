@@ -6,7 +6,6 @@ using MP.Stats.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace MP.Stats.Components
@@ -236,34 +235,23 @@ namespace MP.Stats.Components
             return answ;
         }
 
-        private readonly SemaphoreSlim redrawing = new SemaphoreSlim(1, 1);
+        private readonly ChartRedraws redraws = new ChartRedraws();
 
         /// <summary>
-        /// The chart instance that the last redraw met.
-        /// </summary>
-        private object drawnChart;
-
-        /// <summary>
-        /// The redraw started by RawData can run before the charts are rendered and
-        /// captured, and then draws on the placeholders or on the instances of an earlier render;
-        /// a render that brought new instances draws them.
+        /// The first render, and a render that brought new chart instances, draws them.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender || drawnChart != ParetoGuasti)
+            if (firstRender || redraws.IsNew(ParetoGuasti))
             {
                 await HandleRedraw();
             }
         }
 
-        protected async Task HandleRedraw()
+        protected Task HandleRedraw()
         {
-            // The redraws from the RawData task and from the first render take turns, so one
-            // cannot clear a chart between the other's Clear and Add.
-            await redrawing.WaitAsync();
-            try
+            return redraws.Run(ParetoGuasti, async () =>
             {
-                drawnChart = ParetoGuasti;
                 // pareto guasti
                 if (ParetoGuasti != null)
                 {
@@ -278,11 +266,7 @@ namespace MP.Stats.Components
                     await NumGuasti.Clear();
                     await NumGuasti.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
                 }
-            }
-            finally
-            {
-                redrawing.Release();
-            }
+            });
         }
         #endregion
 

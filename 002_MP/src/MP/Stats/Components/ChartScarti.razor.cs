@@ -7,7 +7,6 @@ using System.Linq;
 using Microsoft.AspNetCore.Components.Web;
 using System.Collections.Generic;
 using MP.Data.DatabaseModels;
-using System.Threading;
 using System.Threading.Tasks;
 using MP.Data;
 
@@ -168,21 +167,14 @@ namespace MP.Stats.Components
             return colors;
         }
 
-        private readonly SemaphoreSlim redrawing = new SemaphoreSlim(1, 1);
+        private readonly ChartRedraws redraws = new ChartRedraws();
 
         /// <summary>
-        /// The chart instance that the last redraw met.
-        /// </summary>
-        private object drawnChart;
-
-        /// <summary>
-        /// The redraw started by RawData can run before the charts are rendered and
-        /// captured, and then draws on the placeholders or on the instances of an earlier render;
-        /// a render that brought new instances draws them.
+        /// The first render, and a render that brought new chart instances, draws them.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender || drawnChart != ParetoGuasti)
+            if (firstRender || redraws.IsNew(ParetoGuasti))
             {
                 await HandleRedraw();
             }
@@ -192,14 +184,10 @@ namespace MP.Stats.Components
         /// Each chart is cleared before new labels and data are added, so datasets from an earlier
         /// call do not pile up.
         /// </summary>
-        protected async Task HandleRedraw()
+        protected Task HandleRedraw()
         {
-            // The redraws from the RawData task and from the first render take turns, so one
-            // cannot clear a chart between the other's Clear and Add.
-            await redrawing.WaitAsync();
-            try
+            return redraws.Run(ParetoGuasti, async () =>
             {
-                drawnChart = ParetoGuasti;
                 // se inizializzato...
                 if (ParetoGuasti != null)
                 {
@@ -213,11 +201,7 @@ namespace MP.Stats.Components
                     await NumGuasti.Clear();
                     await NumGuasti.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
                 }
-            }
-            finally
-            {
-                redrawing.Release();
-            }
+            });
         }
     }
 }

@@ -9,7 +9,6 @@ using MP.Stats.Pages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace MP.Stats.Components
@@ -281,21 +280,14 @@ namespace MP.Stats.Components
             return retVal;
         }
 
-        private readonly SemaphoreSlim redrawing = new SemaphoreSlim(1, 1);
+        private readonly ChartRedraws redraws = new ChartRedraws();
 
         /// <summary>
-        /// The chart instance that the last redraw met.
-        /// </summary>
-        private object drawnChart;
-
-        /// <summary>
-        /// The redraw started by RawData can run before the charts are rendered and
-        /// captured, and then draws on the placeholders or on the instances of an earlier render;
-        /// a render that brought new instances draws them.
+        /// The first render, and a render that brought new chart instances, draws them.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender || drawnChart != PieVC)
+            if (firstRender || redraws.IsNew(PieVC))
             {
                 await HandleRedraw();
             }
@@ -305,14 +297,10 @@ namespace MP.Stats.Components
         /// Esegue refresh dei grafici
         /// </summary>
         /// <returns></returns>
-        protected async Task HandleRedraw()
+        protected Task HandleRedraw()
         {
-            // The redraws from the RawData task and from the first render take turns, so one
-            // cannot clear a chart between the other's Clear and Add.
-            await redrawing.WaitAsync();
-            try
+            return redraws.Run(PieVC, async () =>
             {
-                drawnChart = PieVC;
                 // Clearing first keeps each redraw from stacking labels and datasets on top of the
                 // previous ones.
                 if (PieVC != null)
@@ -332,11 +320,7 @@ namespace MP.Stats.Components
                     // poi aggiungo...
                     await TimeSerieVC.AddLabelsDatasetsAndUpdate(GetLineChartLabels(), GetLineChartDataset());
                 }
-            }
-            finally
-            {
-                redrawing.Release();
-            }
+            });
         }
 
         /// <summary>
