@@ -78,7 +78,7 @@ namespace MP.Stats.Tests
     }
 
     /// <summary>
-    /// The controller's context is static, so the database tests run one at a time.
+    /// The database tests share one stand-in and run one at a time.
     /// </summary>
     [CollectionDefinition("Database")]
     public class DatabaseCollection : ICollectionFixture<DatabaseFixture>

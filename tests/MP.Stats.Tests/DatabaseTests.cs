@@ -1,6 +1,8 @@
 using Bunit;
 using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using MP.Data.Controllers;
 using MP.Stats.Components;
 using MP.Stats.Data;
 using MP.Stats.Pages;
@@ -158,6 +160,29 @@ namespace MP.Stats.Tests
             var machines = await service.MachineList();
             Assert.Equal(new[] { "*", "M01", "M02" }, machines.Select(x => x.ValueField));
             Assert.Equal("M01 | Pressa 1 Reparto A ", machines[1].LabelField);
+        }
+
+        [Fact]
+        public async Task EachControllerQueriesAndDisposesItsOwnContext()
+        {
+            using BunitContext one = db.CreateContext();
+            using BunitContext two = db.CreateContext();
+            MpStatsService[] services = { one.Services.GetRequiredService<MpStatsService>(), two.Services.GetRequiredService<MpStatsService>() };
+
+            // Two circuits query at once.
+            await Task.WhenAll(services.Select(service => Task.Run(async () =>
+            {
+                for (int i = 0; i < 20; i++)
+                {
+                    Assert.Equal(3, (await service.MachineList()).Count);
+                }
+            })));
+
+            IConfiguration configuration = one.Services.GetRequiredService<IConfiguration>();
+            MpStatsController disposed = new MpStatsController(configuration);
+            using MpStatsController kept = new MpStatsController(configuration);
+            disposed.Dispose();
+            Assert.Equal(2, kept.MacchineGetAll().Count);
         }
 
         [Fact]

@@ -10,9 +10,8 @@ using System.Linq;
 namespace MP.Data.Controllers
 {
     /// <summary>
-    /// Read-side access to the statistics database. The context, configuration and logger are
-    /// static, so every instance shares one context and a new instance or ResetController replaces
-    /// it for all of them.
+    /// Read-side access to the statistics database. Each instance has its own context; only the
+    /// logger is shared.
     /// </summary>
     public class MpStatsController : IDisposable
     {
@@ -73,8 +72,7 @@ namespace MP.Data.Controllers
         }
 
         /// <summary>
-        /// Disposes the shared static context, which also affects any other instance still using
-        /// it.
+        /// Disposes this instance's context; other instances keep theirs.
         /// </summary>
         public void Dispose()
         {
@@ -95,10 +93,11 @@ namespace MP.Data.Controllers
 
         /// <summary>
         /// Swaps in a new context built from the stored configuration, dropping all tracked
-        /// entities. The previous context is replaced without being disposed.
+        /// entities. The previous context is disposed.
         /// </summary>
         public void ResetController()
         {
+            dbCtx.Dispose();
             dbCtx = new MoonPro_STATSContext(_configuration);
             Log.Info("Effettuato reset MpStatsController");
         }
@@ -183,7 +182,7 @@ namespace MP.Data.Controllers
 
         /// <summary>
         /// Work orders through stp_UI_Odl_GetByFilter; results come back as tracked ODL entities in
-        /// the shared context.
+        /// this instance's context.
         /// </summary>
         public List<ODL> StatOdlGetAll(DateTime DataStart, DateTime DataEnd, string IdxMacchina, int IdxODL, string KeyRichiesta, string CodArticolo)
         {
@@ -288,12 +287,11 @@ namespace MP.Data.Controllers
         /// <summary>
         /// Kept so that ResetController can build a fresh context later.
         /// </summary>
-        private static IConfiguration _configuration;
-        private static MoonPro_STATSContext dbCtx;
+        private IConfiguration _configuration;
+        private MoonPro_STATSContext dbCtx;
 
         /// <summary>
-        /// Overwrites the static configuration and context, so the newest instance's configuration
-        /// wins for every instance.
+        /// Builds this instance's context from the configuration.
         /// </summary>
         public MpStatsController(IConfiguration configuration)
         {

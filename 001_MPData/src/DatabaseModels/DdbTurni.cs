@@ -33,16 +33,15 @@ namespace MP.Data.DatabaseModels
 
         #region Campi calcolati
         /// <summary>
-        /// NotMapped keeps EF from looking for a DurataMin column in v_UI_DDB_Turni. Because the
-        /// value is a long, N2 always shows ".00".
+        /// NotMapped keeps EF from looking for a DurataMin column in v_UI_DDB_Turni.
         /// </summary>
         [NotMapped]
         [DisplayFormat(DataFormatString = "{0:N2}", ApplyFormatInEditMode = true)]
-        public long DurataMin
+        public decimal DurataMin
         {
-            // DurataStato is divided by 60,000, which reads it as milliseconds. Integer division
-            // truncates: 150,000 gives 2, and 59,999 gives 0. A null duration also gives 0.
-            get { return DurataStato != null ? (long)(DurataStato/60_000) : 0; }
+            // DurataStato is divided by 60,000, which reads it as milliseconds: 150,000 gives 2.5.
+            // A null duration gives 0.
+            get { return DurataStato != null ? (decimal)DurataStato / 60_000 : 0; }
         }
         #endregion
     }

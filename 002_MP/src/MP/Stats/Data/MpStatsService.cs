@@ -44,7 +44,7 @@ namespace MP.Stats.Data
         /// <summary>
         /// Controller accessi al DB
         /// </summary>
-        public static MpStatsController dbController = null!;
+        public MpStatsController dbController = null!;
 
         /// <summary>
         /// Stringa connessione al DB
@@ -95,7 +95,7 @@ namespace MP.Stats.Data
             this.distributedCache = distributedCache;
 
             // When the connection string is empty, only an error is logged and dbController is not
-            // assigned. Later calls then use whatever the static field already held.
+            // assigned.
             string connStr = _configuration.GetConnectionString("Mp.Stats");
             if (string.IsNullOrEmpty(connStr))
             {
