@@ -24,6 +24,11 @@ namespace MP.Stats.Tests
                 .ToArray();
         }
 
+        private static string[] LastBarLabels(BunitContext ctx)
+        {
+            return (string[])ctx.JSInterop.Invocations["blazoriseCharts.draw"].Last(call => (string)call.Arguments[1] == "bar").Arguments[2];
+        }
+
         private static IRenderedComponent<TChart> RenderChart<TChart, TRow>(List<TRow> rows, BunitContext ctx = null) where TChart : IComponent
         {
             return (ctx ?? TestServices.Create()).Render<TChart>(builder =>
@@ -72,9 +77,11 @@ namespace MP.Stats.Tests
             cut.Render(parameters => parameters.Add(p => p.RawData, rows));
             Assert.Equal(new[] { $"M2={0.9.ToString("P1")}", $"M1={0.75.ToString("P1")}" }, Ranking(cut));
 
-            // The rendered bar chart is drawn with the ranking, whichever chart the RawData redraw met.
-            cut.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations["blazoriseCharts.draw"],
-                call => (string)call.Arguments[1] == "bar" && ((string[])call.Arguments[2]).SequenceEqual(new[] { "M2", "M1" })));
+            // Each new RawData is drawn on the rendered bar chart by the time its render ends.
+            Assert.Equal(new[] { "M2", "M1" }, LastBarLabels(ctx));
+            rows.RemoveAt(2);
+            cut.Render(parameters => parameters.Add(p => p.RawData, rows));
+            Assert.Equal(new[] { "M1" }, LastBarLabels(ctx));
         }
 
         [Fact]

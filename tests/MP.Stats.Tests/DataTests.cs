@@ -1,5 +1,6 @@
 using MP.Stats.Data;
 using System;
+using System.Collections.Generic;
 using Xunit;
 
 namespace MP.Stats.Tests
@@ -15,6 +16,7 @@ namespace MP.Stats.Tests
             Assert.InRange(DateTime.Now - filter.DateEnd, TimeSpan.Zero, TimeSpan.FromMinutes(15));
             Assert.Equal(filter.DateEnd.AddDays(-7), filter.DateStart);
             Assert.Equal(SelectData.Init(5, 7), SelectData.Init());
+            Assert.Contains(SelectData.Init(), new HashSet<SelectData> { SelectData.Init() });
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace MP.Stats.Tests
             Execute("INSERT INTO UI_UL (IdxLog, DataOraRif, Azione, IdxMacchina, CodMacchina, IdxODL, KeyRichiesta, CodArticolo, MatrOpr, Nome, Cognome, Qta, Valore) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12)", idxLog, dataOraRif, azione, "M01", "PR1", 1, "K-001", "A100", 11, "Anna", "Rossi", 1m, "");
         }
 
-        private void Execute(string sql, params object[] values)
+        public void Execute(string sql, params object[] values)
         {
             using SqlConnection connection = new SqlConnection(Server.ConnectionString);
             connection.Open();

@@ -186,6 +186,36 @@ namespace MP.Stats.Tests
         }
 
         [Fact]
+        public async Task ScartiStartsAgainFromPageOneOnANewPageSizeOrFilter()
+        {
+            DateTime day = DatabaseFixture.Today.AddDays(-30);
+            for (int i = 0; i < 6; i++)
+            {
+                db.Execute("INSERT INTO UI_RS (DataOraRif, IdxMacchina, CodMacchina, IdxODL, KeyRichiesta, CodArticolo, Causale, Descrizione, Qta, MatrOpr, Nome, Cognome, Note) VALUES (@p0, @p1, '', 1, 'K-001', 'A100', 'C02', 'Crepa', 1, 11, 'Anna', 'Rossi', '')", day.AddHours(i), i < 2 ? "M02" : "M01");
+            }
+            using BunitContext ctx = db.CreateContext();
+            ctx.Services.GetRequiredService<MessageService>().DetailFilter = new SelectData { DateStart = day, DateEnd = day.AddDays(1) };
+            IRenderedComponent<Scarti> cut = ctx.Render<Scarti>();
+            cut.WaitForAssertion(() => Assert.Equal(6, cut.FindAll("tbody tr").Count));
+            // Finds and uses each element on the renderer's thread (see the pager test).
+            Func<Task> toPageTwoOfFive = async () =>
+            {
+                await cut.InvokeAsync(() => cut.Find(".card-footer select").Change("5"));
+                await cut.InvokeAsync(() => cut.FindAll("a.page-link").First(a => a.TextContent == "2").Click());
+                Assert.Single(cut.FindAll("tbody tr"));
+            };
+
+            await toPageTwoOfFive();
+            await cut.InvokeAsync(() => cut.Find(".card-footer select").Change("10"));
+            Assert.Equal(6, cut.FindAll("tbody tr").Count);
+
+            await toPageTwoOfFive();
+            await cut.InvokeAsync(() => cut.FindAll("select")[0].Change("M02"));
+            await cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent.Contains("Applica")).Click());
+            Assert.Equal(2, cut.FindAll("tbody tr").Count);
+        }
+
+        [Fact]
         public async Task NullFilterStringFailsTheProcedureCall()
         {
             using BunitContext ctx = db.CreateContext();

@@ -46,12 +46,8 @@ namespace MP.Stats.Components
                 if (value != null)
                 {
                     recalcData();
-                    // The setter cannot be async, so the redraw runs on the thread pool and is not
-                    // awaited; the setter returns before the charts change.
-                    Task t = Task.Run(async () =>
-                    {
-                        await HandleRedraw();
-                    });
+                    // The charts are drawn after the render that follows (OnAfterRenderAsync).
+                    redraws.Requested = true;
             }
 
             }
@@ -226,19 +222,21 @@ namespace MP.Stats.Components
         private readonly ChartRedraws redraws = new ChartRedraws();
 
         /// <summary>
-        /// The first render, and a render that brought new chart instances, draws them.
+        /// Draws the data that RawData brought, after the render that put the charts on the page;
+        /// they are there only when RawData has rows.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender || redraws.IsNew(PieVC))
+            if (redraws.Requested && RawData?.Count > 0)
             {
+                redraws.Requested = false;
                 await HandleRedraw();
             }
         }
 
         protected Task HandleRedraw()
         {
-            return redraws.Run(PieVC, async () =>
+            return redraws.Run(async () =>
             {
                 // PieVC starts as an unrendered instance. The reference capture in BuildRenderTree
                 // replaces it once the chart is drawn, which happens only when RawData is non-empty.

@@ -26,7 +26,8 @@ namespace MP.Stats.Components
         #region Properties
 
         /// <summary>
-        /// Assigning a non-null list rebuilds ParetoData and TSData and then redraws both charts.
+        /// Assigning a non-null list rebuilds ParetoData and TSData and then asks for a redraw of
+        /// both charts.
         /// Assigning null keeps the previous aggregates, but the render shows the no-data notice.
         /// </summary>
         [Parameter]
@@ -42,12 +43,8 @@ namespace MP.Stats.Components
                     // Must run before the redraw, because the chart getters read ParetoData and
                     // TSData.
                     recalcData();
-                    // A property setter cannot await, so the redraw runs on its own task and the
-                    // setter returns before the charts are updated.
-                    Task myAsnTask = Task.Run(async () =>
-                    {
-                        await HandleRedraw();
-                    });
+                    // The charts are drawn after the render that follows (OnAfterRenderAsync).
+                    redraws.Requested = true;
                 }
             }
         }
@@ -238,19 +235,21 @@ namespace MP.Stats.Components
         private readonly ChartRedraws redraws = new ChartRedraws();
 
         /// <summary>
-        /// The first render, and a render that brought new chart instances, draws them.
+        /// Draws the data that RawData brought, after the render that put the charts on the page;
+        /// they are there only when RawData has rows.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender || redraws.IsNew(ParetoGuasti))
+            if (redraws.Requested && RawData?.Count > 0)
             {
+                redraws.Requested = false;
                 await HandleRedraw();
             }
         }
 
         protected Task HandleRedraw()
         {
-            return redraws.Run(ParetoGuasti, async () =>
+            return redraws.Run(async () =>
             {
                 // pareto guasti
                 if (ParetoGuasti != null)

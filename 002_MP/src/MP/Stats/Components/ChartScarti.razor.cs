@@ -17,8 +17,8 @@ namespace MP.Stats.Components
 
         /// <summary>
         /// Setting a null list leaves the previous ParetoData and TSData in place and triggers no
-        /// redraw. Otherwise the figures are recalculated first, and then the charts are redrawn on
-        /// a background task that is not awaited.
+        /// redraw. Otherwise the figures are recalculated first, and then the charts are redrawn
+        /// after the render that follows.
         /// </summary>
         [Parameter]
         public List<ResScarti> RawData
@@ -32,12 +32,8 @@ namespace MP.Stats.Components
                     // calcolo dati
                     recalcData();
 
-                    // lancio 
-                    _ = Task.Run(async () =>
-                    {
-                        // Avviso che devo ridisegnare...
-                        await HandleRedraw();
-                    });
+                    // Avviso che devo ridisegnare...
+                    redraws.Requested = true;
                 }
             }
         }
@@ -170,12 +166,14 @@ namespace MP.Stats.Components
         private readonly ChartRedraws redraws = new ChartRedraws();
 
         /// <summary>
-        /// The first render, and a render that brought new chart instances, draws them.
+        /// Draws the data that RawData brought, after the render that put the charts on the page;
+        /// they are there only when RawData has rows.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender || redraws.IsNew(ParetoGuasti))
+            if (redraws.Requested && RawData?.Count > 0)
             {
+                redraws.Requested = false;
                 await HandleRedraw();
             }
         }
@@ -186,7 +184,7 @@ namespace MP.Stats.Components
         /// </summary>
         protected Task HandleRedraw()
         {
-            return redraws.Run(ParetoGuasti, async () =>
+            return redraws.Run(async () =>
             {
                 // se inizializzato...
                 if (ParetoGuasti != null)

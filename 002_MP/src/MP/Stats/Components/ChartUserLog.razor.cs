@@ -39,23 +39,17 @@ namespace MP.Stats.Components
         public List<UserActionLog> RawData
         {
             get => _rawData;
-            // Recomputes the ranking and the daily series right away, then redraws on a
-            // fire-and-forget task, so the setter returns before drawing ends and any exception
-            // from the redraw is not observed here. A null value is stored but leaves ParetoData,
-            // TSData and the charts as they were.
+            // Recomputes the ranking and the daily series right away, then asks for a redraw
+            // after the render that follows. A null value is stored but leaves ParetoData, TSData
+            // and the charts as they were.
             set
             {
                 _rawData = value;
                 if (value != null)
                 {
                     recalcData();
-                    // chiamo task asincrono
-                    _ = Task.Run(async () =>
-                    {
-                        // Runs on a thread-pool thread, outside the renderer, against whatever
-                        // chart instances PieVC and TimeSerieVC hold at that moment.
-                        await HandleRedraw();
-                    });
+                    // chiedo il redraw
+                    redraws.Requested = true;
                 }
             }
         }
@@ -283,12 +277,14 @@ namespace MP.Stats.Components
         private readonly ChartRedraws redraws = new ChartRedraws();
 
         /// <summary>
-        /// The first render, and a render that brought new chart instances, draws them.
+        /// Draws the data that RawData brought, after the render that put the charts on the page;
+        /// they are there only when RawData has rows.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender || redraws.IsNew(PieVC))
+            if (redraws.Requested && RawData?.Count > 0)
             {
+                redraws.Requested = false;
                 await HandleRedraw();
             }
         }
@@ -299,7 +295,7 @@ namespace MP.Stats.Components
         /// <returns></returns>
         protected Task HandleRedraw()
         {
-            return redraws.Run(PieVC, async () =>
+            return redraws.Run(async () =>
             {
                 // Clearing first keeps each redraw from stacking labels and datasets on top of the
                 // previous ones.

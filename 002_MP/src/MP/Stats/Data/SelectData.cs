@@ -129,7 +129,7 @@ namespace MP.Stats.Data
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(CodArticolo, DateEnd, DateStart, IdxMacchina, IdxOdl, KeyRichiesta);
         }
 
         #endregion Public Methods

@@ -23,48 +23,28 @@ namespace MP.Stats.Pages
 
         private int _currPage { get; set; } = 1;
         /// <summary>
-        /// Changing the page reloads the data before the setter returns, so the next render already
-        /// holds the new slice. Assigning the current value does nothing.
+        /// Setting it does not reload: ForceReloadPage reloads when the page changes.
         /// </summary>
         private int currPage
         {
             get => _currPage;
             set
             {
-                if (_currPage != value)
-                {
-                    _currPage = value;
-                    // The reload runs on a pool thread and Wait blocks the caller until it ends,
-                    // which makes the setter synchronous.
-                    Task t = Task.Run(async () =>
-                    {
-                        await reloadData();
-                    });
-                    t.Wait();
-                }
+                _currPage = value;
             }
         }
 
         private int _numRecord { get; set; } = 10;
 
         /// <summary>
-        /// Same pattern as currPage: a changed page size reloads synchronously, and an equal value
-        /// is ignored.
+        /// Same pattern as currPage: ForceReload reloads when the page size changes.
         /// </summary>
         private int numRecord
         {
             get => _numRecord;
             set
             {
-                if (_numRecord != value)
-                {
-                    _numRecord = value;
-                    Task t = Task.Run(async () =>
-                    {
-                        await reloadData();
-                    });
-                    t.Wait();
-                }
+                _numRecord = value;
             }
         }
 
@@ -148,36 +128,45 @@ namespace MP.Stats.Pages
 
         /// <summary>
         /// Clearing both lists first makes the body show LoadingData until the reload completes.
-        /// currPage is left as it is.
+        /// The new result is shown from page 1.
         /// </summary>
         protected async Task DoFilter(SelectData newFilter)
         {
             SearchRecords = null;
             ListRecords = null;
             currFilter = newFilter;
+            currPage = 1;
             await reloadData();
         }
 
         /// <summary>
-        /// The reload happens inside the numRecord setter, and only when newNum differs.
+        /// Reloads from page 1, and only when newNum differs.
         /// </summary>
-        protected void ForceReload(int newNum)
+        protected async Task ForceReload(int newNum)
         {
-            numRecord = newNum;
+            if (numRecord != newNum)
+            {
+                numRecord = newNum;
+                currPage = 1;
+                await reloadData();
+            }
         }
 
         /// <summary>
-        /// The reload happens inside the currPage setter, and only when newNum differs.
+        /// Reloads only when newNum differs.
         /// </summary>
-        protected void ForceReloadPage(int newNum)
+        protected async Task ForceReloadPage(int newNum)
         {
-            currPage = newNum;
+            if (currPage != newNum)
+            {
+                currPage = newNum;
+                await reloadData();
+            }
         }
 
         /// <summary>
-        /// Setting numRecord to 10 matches its initial value, so the setter does not reload; the
-        /// single load is the explicit call at the end. The search subscription made here must be
-        /// matched by the removal in Dispose.
+        /// Setting numRecord to 10 matches its initial value; the single load is the explicit call
+        /// at the end. The search subscription made here must be matched by the removal in Dispose.
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
@@ -209,6 +198,7 @@ namespace MP.Stats.Pages
             SearchRecords = null;
             ListRecords = null;
             currFilter = SelectData.Init(5, 7);
+            currPage = 1;
             await reloadData();
         }
 
@@ -266,11 +256,10 @@ namespace MP.Stats.Pages
         public async void OnSeachUpdated()
         {
             // force reload
-            await InvokeAsync(() =>
+            await InvokeAsync(async () =>
             {
-                // UpdateData is not awaited, so StateHasChanged runs as soon as UpdateData first
-                // yields, and this render can still show isLoading set.
-                var t1 = UpdateData();
+                // The render follows the reload, so it shows the new results.
+                await UpdateData();
                 StateHasChanged();
             });
         }

@@ -98,23 +98,26 @@ namespace MP.Stats.Pages
         #region Public Methods
 
         /// <summary>
-        /// Clearing both lists first shows LoadingData until the reload completes. currPage is
-        /// kept.
+        /// Clearing both lists first shows LoadingData until the reload completes. The new result
+        /// is shown from page 1.
         /// </summary>
         protected async Task DoFilter(SelectData newFilter)
         {
             SearchRecords = null;
             ListRecords = null;
             currFilter = newFilter;
+            currPage = 1;
             await reloadData();
         }
 
         /// <summary>
-        /// There is no equality check here: every call reloads, even when the size is unchanged.
+        /// There is no equality check here: every call reloads from page 1, even when the size is
+        /// unchanged.
         /// </summary>
         protected async Task ForceReload(int newNum)
         {
             numRecord = newNum;
+            currPage = 1;
             await reloadData();
         }
 
@@ -159,6 +162,7 @@ namespace MP.Stats.Pages
             SearchRecords = null;
             ListRecords = null;
             currFilter = SelectData.Init(5, 3);
+            currPage = 1;
             await reloadData();
         }
 
@@ -203,10 +207,10 @@ namespace MP.Stats.Pages
         public async void OnSeachUpdated()
         {
             // force reload
-            await InvokeAsync(() =>
+            await InvokeAsync(async () =>
             {
-                // UpdateData is not awaited, so this render can still show isLoading set.
-                var t1 = UpdateData();
+                // The render follows the reload, so it shows the new results.
+                await UpdateData();
                 StateHasChanged();
             });
         }

@@ -266,7 +266,7 @@ namespace MP.Stats.Pages
         /// </summary>
         private List<double> RandomizeData()
         {
-            var rnd = new Random(DateTime.Now.Millisecond);
+            var rnd = new Random();
             return new List<double> { rnd.Next(3, 30) * rnd.NextDouble(), rnd.Next(3, 30) * rnd.NextDouble(), rnd.Next(3, 30) * rnd.NextDouble(), rnd.Next(3, 30) * rnd.NextDouble(), rnd.Next(3, 30) * rnd.NextDouble(), rnd.Next(3, 30) * rnd.NextDouble() };
         }
 

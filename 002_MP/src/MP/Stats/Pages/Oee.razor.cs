@@ -50,8 +50,8 @@ namespace MP.Stats.Pages
         private int _currPage { get; set; } = 1;
 
         /// <summary>
-        /// One-based page number. Assigning a different value reloads the slice and blocks until
-        /// that reload ends. Assigning the same value does nothing.
+        /// One-based page number. Setting it does not reload: ForceReloadPage reloads when the page
+        /// changes.
         /// </summary>
         private int currPage
         {
@@ -62,15 +62,7 @@ namespace MP.Stats.Pages
 
             set
             {
-                if (_currPage != value)
-                {
-                    _currPage = value;
-                    var t = System.Threading.Tasks.Task.Run(async () =>
-                    {
-                        await reloadData();
-                    });
-                    t.Wait();
-                }
+                _currPage = value;
             }
         }
 
@@ -81,7 +73,7 @@ namespace MP.Stats.Pages
         private int numRecord { get; set; } = 10;
 
         /// <summary>
-        /// Page size follows the same rule as currPage: only a changed value triggers a reload.
+        /// Page size follows the same rule as currPage: ForceReload reloads when it changes.
         /// reloadData and the pager read numRecord directly.
         /// </summary>
         private int _numRecord
@@ -93,15 +85,7 @@ namespace MP.Stats.Pages
 
             set
             {
-                if (numRecord != value)
-                {
-                    numRecord = value;
-                    var t = System.Threading.Tasks.Task.Run(async () =>
-                    {
-                        await reloadData();
-                    });
-                    t.Wait();
-                }
+                numRecord = value;
             }
         }
 
@@ -139,7 +123,8 @@ namespace MP.Stats.Pages
 
         /// <summary>
         /// Nulling both lists makes the render after the first await show LoadingData instead of
-        /// old rows. The selection is dropped because it may not be in the new result.
+        /// old rows. The selection is dropped because it may not be in the new result, and the
+        /// new result is shown from its first page.
         /// </summary>
         protected async System.Threading.Tasks.Task DoFilter(SelectData newFilter)
         {
@@ -147,22 +132,34 @@ namespace MP.Stats.Pages
             SearchRecords = null;
             ListRecords = null;
             currFilter = newFilter;
+            currPage = 1;
             await reloadData();
         }
 
-        protected void ForceReload(int newNum)
+        /// <summary>
+        /// A new page size starts again from the first page.
+        /// </summary>
+        protected async System.Threading.Tasks.Task ForceReload(int newNum)
         {
-            _numRecord = newNum;
+            if (_numRecord != newNum)
+            {
+                _numRecord = newNum;
+                currPage = 1;
+                await reloadData();
+            }
         }
 
-        protected void ForceReloadPage(int newNum)
+        protected async System.Threading.Tasks.Task ForceReloadPage(int newNum)
         {
-            currPage = newNum;
+            if (currPage != newNum)
+            {
+                currPage = newNum;
+                await reloadData();
+            }
         }
 
         /// <summary>
-        /// _numRecord already holds 10, so its setter does not reload here. The awaited reloadData
-        /// at the end is the first load.
+        /// _numRecord already holds 10. The awaited reloadData at the end is the first load.
         /// </summary>
         protected override async System.Threading.Tasks.Task OnInitializedAsync()
         {
@@ -194,6 +191,7 @@ namespace MP.Stats.Pages
             // Reset applies SelectData.Init(5, 7). The lists are cleared first so the loading view
             // shows during the query.
             currFilter = SelectData.Init(5, 7);
+            currPage = 1;
             await reloadData();
         }
 
@@ -249,10 +247,10 @@ namespace MP.Stats.Pages
         {
             // InvokeAsync runs the update on the renderer's dispatcher, because the event can be
             // raised outside it.
-            await InvokeAsync(() =>
+            await InvokeAsync(async () =>
             {
                 // rimuovo HL attuale
-                var t = UpdateData();
+                await UpdateData();
                 StateHasChanged();
             });
         }

@@ -83,23 +83,25 @@ namespace MP.Stats.Pages
         }
 
         /// <summary>
-        /// Clearing both lists first shows LoadingData while the new query runs.
+        /// Clearing both lists first shows LoadingData while the new query runs. The new result is
+        /// shown from page 1.
         /// </summary>
         protected async System.Threading.Tasks.Task DoFilter(SelectData newFilter)
         {
             SearchRecords = null;
             ListRecords = null;
             currFilter = newFilter;
+            currPage = 1;
             await reloadData();
         }
 
         /// <summary>
-        /// currPage is kept when the page size changes. For example, page 5 at 50 per page skips
-        /// 200 records, which gives an empty slice when there are fewer.
+        /// A new page size starts again from page 1.
         /// </summary>
         protected async System.Threading.Tasks.Task ForceReload(int newNum)
         {
             numRecord = newNum;
+            currPage = 1;
             await reloadData();
         }
 
@@ -139,6 +141,7 @@ namespace MP.Stats.Pages
             ListRecords = null;
             // Reset applies SelectData.Init(5, 7) and drops the selection and both lists.
             currFilter = SelectData.Init(5, 7);
+            currPage = 1;
             await reloadData();
         }
 
@@ -177,10 +180,10 @@ namespace MP.Stats.Pages
         {
             // InvokeAsync runs the update on the renderer's dispatcher, because the event can be
             // raised outside it.
-            await InvokeAsync(() =>
+            await InvokeAsync(async () =>
             {
                 // rimuovo HL attuale
-                var t = UpdateData();
+                await UpdateData();
                 StateHasChanged();
             });
         }

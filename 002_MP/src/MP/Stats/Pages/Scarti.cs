@@ -30,8 +30,7 @@ namespace MP.Stats.Pages
         private int _currPage { get; set; } = 1;
 
         /// <summary>
-        /// Backing field for numRecord. It starts at 10, the same value OnInitializedAsync assigns,
-        /// so that assignment triggers no reload.
+        /// Backing field for numRecord. It starts at 10, the same value OnInitializedAsync assigns.
         /// </summary>
         private int _numRecord { get; set; } = 10;
 
@@ -43,16 +42,8 @@ namespace MP.Stats.Pages
             get { return _currPage; }
             set
             {
-                // Assigning the page already shown does nothing, so the pager can report an
-                // unchanged page without causing a query.
-                if (_currPage != value)
-                {
-                    _currPage = value;
-                    // The reload runs on the thread pool and the setter waits for it. ListRecords
-                    // therefore already holds the new slice when the pager callback returns and
-                    // the page re-renders.
-                    Task.Run(async () => await reloadData()).Wait();
-                }
+                // Setting it does not reload: ForceReloadPage reloads when the page changes.
+                _currPage = value;
             }
         }
 
@@ -74,14 +65,8 @@ namespace MP.Stats.Pages
             get { return _numRecord; }
             set
             {
-                // Same rule as currPage: only a different page size triggers a reload.
-                if (_numRecord != value)
-                {
-                    _numRecord = value;
-                    // Waits for the reload, so the render after ForceReload shows the resized
-                    // page.
-                    Task.Run(async () => await reloadData()).Wait();
-                }
+                // Same rule as currPage: ForceReload reloads when the page size changes.
+                _numRecord = value;
             }
         }
 
@@ -179,10 +164,11 @@ namespace MP.Stats.Pages
         protected async Task DoFilter(SelectData newFilter)
         {
             // Clearing both lists first makes the render during the await show LoadingData. The
-            // pager also gets totalCount 0 until the new results arrive.
+            // pager also gets totalCount 0 until the new results arrive, shown from page 1.
             SearchRecords = null;
             ListRecords = null;
             currFilter = newFilter;
+            currPage = 1;
             await reloadData();
         }
 
@@ -190,18 +176,30 @@ namespace MP.Stats.Pages
         /// Forza numero di record x pagina
         /// </summary>
         /// <param name="newNum"></param>
-        protected void ForceReload(int newNum)
+        protected async Task ForceReload(int newNum)
         {
-            numRecord = newNum;
+            // Only a different page size reloads, from page 1.
+            if (numRecord != newNum)
+            {
+                numRecord = newNum;
+                currPage = 1;
+                await reloadData();
+            }
         }
 
         /// <summary>
         /// Forza il numero di pagina
         /// </summary>
         /// <param name="newNum"></param>
-        protected void ForceReloadPage(int newNum)
+        protected async Task ForceReloadPage(int newNum)
         {
-            currPage = newNum;
+            // Only a different page reloads, so the pager can report an unchanged page without
+            // causing a query.
+            if (currPage != newNum)
+            {
+                currPage = newNum;
+                await reloadData();
+            }
         }
 
         /// <summary>
@@ -210,8 +208,7 @@ namespace MP.Stats.Pages
         /// <returns></returns>
         protected override async Task OnInitializedAsync()
         {
-            // Equal to the initial _numRecord, so the setter returns without reloading. The single
-            // initial load comes from reloadData below.
+            // Equal to the initial _numRecord. The single initial load comes from reloadData below.
             numRecord = 10;
             // setup search params
             MessageService.ShowSearch = false;
@@ -246,6 +243,7 @@ namespace MP.Stats.Pages
             SearchRecords = null;
             ListRecords = null;
             currFilter = SelectData.Init(5, 7);
+            currPage = 1;
             await reloadData();
         }
 
@@ -320,12 +318,10 @@ namespace MP.Stats.Pages
         {
             // The event can be raised outside the renderer's context. InvokeAsync runs the update
             // and the render request there.
-            await InvokeAsync(() =>
+            await InvokeAsync(async () =>
             {
-                // UpdateData is not awaited. It clears currRecord and sets isLoading before its
-                // first await, so the render requested next already shows no highlighted row and
-                // the pager in its loading state.
-                _ = UpdateData();
+                // The render follows the reload, so it shows the new results.
+                await UpdateData();
                 StateHasChanged();
             });
         }
@@ -490,8 +486,8 @@ namespace MP.Stats.Pages
             builder.OpenElement(71, "div");
             builder.AddAttribute(72, "class", "card-footer py-1");
             builder.OpenComponent<DataPager>(73);
-            // The pager reports changes through ForceReload and ForceReloadPage. These go through
-            // the property setters and reload only on a real change.
+            // The pager reports changes through ForceReload and ForceReloadPage. These reload
+            // only on a real change.
             builder.AddAttribute(74, "PageSize", numRecord);
             builder.AddAttribute(75, "currPage", currPage);
             builder.AddAttribute(76, "numRecordChanged", EventCallback.Factory.Create<int>(this, ForceReload));

@@ -36,8 +36,7 @@ namespace MP.Stats.Pages
         private int _currPage { get; set; } = 1;
 
         /// <summary>
-        /// Backing field for numRecord. It starts at 10, the same value OnInitializedAsync assigns,
-        /// so that assignment triggers no reload.
+        /// Backing field for numRecord. It starts at 10, the same value OnInitializedAsync assigns.
         /// </summary>
         private int _numRecord { get; set; } = 10;
 
@@ -49,15 +48,8 @@ namespace MP.Stats.Pages
             get { return _currPage; }
             set
             {
-                // Assigning the page already shown does nothing, so no query runs for an unchanged
-                // page.
-                if (_currPage != value)
-                {
-                    _currPage = value;
-                    // The setter waits for the reload, so ListRecords holds the new slice before
-                    // the pager callback returns.
-                    Task.Run(async () => await reloadData()).Wait();
-                }
+                // Setting it does not reload: ForceReloadPage reloads when the page changes.
+                _currPage = value;
             }
         }
 
@@ -79,14 +71,8 @@ namespace MP.Stats.Pages
             get { return _numRecord; }
             set
             {
-                // Only a different page size triggers a reload.
-                if (_numRecord != value)
-                {
-                    _numRecord = value;
-                    // Waits for the reload, so the render after ForceReload shows the resized
-                    // page.
-                    Task.Run(async () => await reloadData()).Wait();
-                }
+                // Same rule as currPage: ForceReload reloads when the page size changes.
+                _numRecord = value;
             }
         }
 
@@ -185,10 +171,11 @@ namespace MP.Stats.Pages
         protected async Task DoFilter(SelectData newFilter)
         {
             // Clearing both lists first makes the render during the await show LoadingData. The
-            // pager also gets totalCount 0 until results arrive.
+            // pager also gets totalCount 0 until results arrive, shown from page 1.
             SearchRecords = null;
             ListRecords = null;
             currFilter = newFilter;
+            currPage = 1;
             await reloadData();
         }
 
@@ -196,18 +183,29 @@ namespace MP.Stats.Pages
         /// Forza numero di record x pagina
         /// </summary>
         /// <param name="newNum"></param>
-        protected void ForceReload(int newNum)
+        protected async Task ForceReload(int newNum)
         {
-            numRecord = newNum;
+            // Only a different page size reloads, from page 1.
+            if (numRecord != newNum)
+            {
+                numRecord = newNum;
+                currPage = 1;
+                await reloadData();
+            }
         }
 
         /// <summary>
         /// Forza il numero di pagina
         /// </summary>
         /// <param name="newNum"></param>
-        protected void ForceReloadPage(int newNum)
+        protected async Task ForceReloadPage(int newNum)
         {
-            currPage = newNum;
+            // Only a different page reloads, so no query runs for an unchanged page.
+            if (currPage != newNum)
+            {
+                currPage = newNum;
+                await reloadData();
+            }
         }
 
         /// <summary>
@@ -216,8 +214,7 @@ namespace MP.Stats.Pages
         /// <returns></returns>
         protected override async Task OnInitializedAsync()
         {
-            // Equal to the initial _numRecord, so the setter returns without reloading. The single
-            // initial load comes from reloadData below.
+            // Equal to the initial _numRecord. The single initial load comes from reloadData below.
             numRecord = 10;
             // setup search params
             MessageService.ShowSearch = false;
@@ -252,6 +249,7 @@ namespace MP.Stats.Pages
             SearchRecords = null;
             ListRecords = null;
             currFilter = SelectData.Init(5, 7);
+            currPage = 1;
             await reloadData();
         }
 
@@ -339,12 +337,10 @@ namespace MP.Stats.Pages
         {
             // The event can be raised outside the renderer's context. InvokeAsync runs the update
             // and the render request there.
-            await InvokeAsync(() =>
+            await InvokeAsync(async () =>
             {
-                // UpdateData is not awaited. It clears currRecord and sets isLoading before its
-                // first await, so the render requested next already shows no highlighted row and
-                // the pager in its loading state.
-                _ = UpdateData();
+                // The render follows the reload, so it shows the new results.
+                await UpdateData();
                 StateHasChanged();
             });
         }
@@ -514,8 +510,8 @@ namespace MP.Stats.Pages
             builder.OpenElement(73, "div");
             builder.AddAttribute(74, "class", "card-footer py-1");
             builder.OpenComponent<DataPager>(75);
-            // The pager reports changes through ForceReload and ForceReloadPage. These go through
-            // the property setters and reload only on a real change.
+            // The pager reports changes through ForceReload and ForceReloadPage. These reload
+            // only on a real change.
             builder.AddAttribute(76, "PageSize", numRecord);
             builder.AddAttribute(77, "currPage", currPage);
             builder.AddAttribute(78, "numRecordChanged", EventCallback.Factory.Create<int>(this, ForceReload));
